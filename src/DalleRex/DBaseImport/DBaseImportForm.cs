@@ -76,11 +76,13 @@ namespace DalleRex.DBaseImport
             dtpStart.Value = objJulianConversion.JulianToDateTime((long)(objJulianConversion.GetCurrentJulianTime()));
             dtpEnd.Value = objJulianConversion.JulianToDateTime((long)(objJulianConversion.GetCurrentJulianTime()));
 
-            PopulateSiteList();
-
             // Only instant readings pass PermittedType, both when scanning site extents and when
             // importing.
             m_enuPermittedTypes.Add(ReadingsTypeEnum.ReadingsInstant);
+
+            // The scan shows its progress, so it waits until the host has read StatusBarPanels
+            // and shows the form.
+            this.Load += delegate { PopulateSiteList(); };
         }
 
         /// <summary>
