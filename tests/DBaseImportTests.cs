@@ -275,7 +275,7 @@ public class DBaseImportTests
     }
 
     [Fact]
-    public void AFailureWhileImportingIsAnImportDBException()
+    public void FailuresWhileImportingReachTheCaller()
     {
         string strFolder = ImportFolder(new object[][] {
             new object[] { "0001", "D102", "Flow", "900", "l/s" },
@@ -284,6 +284,16 @@ public class DBaseImportTests
         SelectAll(objForm);
 
         Assert.Throws<ImportDBException>(() => Import(objForm, strFolder, new DateTime(2026, 1, 1), new DateTime(2026, 1, 2)));
+        objForm.Close();
+
+        // Readings with no interval can't be placed in time.
+        strFolder = NewFolder();
+        WriteSettings(strFolder, new object[][] { new object[] { "0001", "North" } },
+            new object[][] { new object[] { "0001", "D102", "Flow", "0", "l/s" } });
+        WriteTable(Path.Combine(strFolder, "D0001.dbf"), m_strDataColumns, new object[][] { DataRow("D102", 0, JAN_2026, 1) });
+        objForm = OpenForm(strFolder, new RecordingHost());
+        SelectAll(objForm);
+        Assert.Throws<LoggedDataException>(() => Import(objForm, strFolder, new DateTime(2026, 1, 1), new DateTime(2026, 1, 2)));
         objForm.Close();
     }
 
