@@ -14,9 +14,14 @@ public class DBaseImportTests
     class RecordingHost : IPlugHost
     {
         public ArrayList Saved = new ArrayList();
+        public bool Fail;
 
         public void Execute(PlugCmd a_objCmd)
         {
+            if (Fail)
+            {
+                throw new IOException("disk full");
+            }
             if (a_objCmd.Target == "DataBase" && a_objCmd.Command == "saveloggeddata")
             {
                 Saved.Add(a_objCmd.Data);
@@ -108,6 +113,8 @@ public class DBaseImportTests
         return null;
     }
 
+    static string m_strClosedBox;
+
     // Closes the message box that ends an import.
     static void CloseMessageBoxes(object sender, EventArgs e)
     {
@@ -115,6 +122,7 @@ public class DBaseImportTests
         {
             if (!(objForm is DBaseImportForm))
             {
+                m_strClosedBox = objForm.Text;
                 objForm.Close();
                 return;
             }
@@ -237,6 +245,13 @@ public class DBaseImportTests
         objBlock = (LoggedDataBlock)Assert.Single(((LoggingFunction)objHost.Saved[1]).DataBlocks);
         Assert.Equal(new DateTime(2026, 1, 1, 3, 0, 0), objBlock.Start);
         Assert.Equal(new object[] { 7.0 }, objBlock.Readings.ToArray());
+
+        // The first record lies before the period and the next comes after a gap.
+        objHost.Saved.Clear();
+        Import(objForm, strFolder, new DateTime(2026, 1, 1, 1, 45, 0), new DateTime(2026, 1, 1, 3, 15, 0));
+        objBlock = (LoggedDataBlock)Assert.Single(((LoggingFunction)Assert.Single(objHost.Saved)).DataBlocks);
+        Assert.Equal(new DateTime(2026, 1, 1, 3, 0, 0), objBlock.Start);
+        Assert.Equal(new object[] { 7.0, 8.0 }, objBlock.Readings.ToArray());
         objForm.Close();
     }
 
@@ -283,6 +298,24 @@ public class DBaseImportTests
         DBaseImportForm objForm = OpenForm(strFolder, new RecordingHost());
         SelectAll(objForm);
 
+        Assert.Throws<ImportDBException>(() => Import(objForm, strFolder, new DateTime(2026, 1, 1), new DateTime(2026, 1, 2)));
+
+        // Pressing Import shows the failure and leaves the button ready for another try.
+        Button objImport = (Button)objForm.Controls.Find("btnImport", true)[0];
+        m_strClosedBox = null;
+        Application.Idle += CloseMessageBoxes;
+        objImport.PerformClick();
+        Application.Idle -= CloseMessageBoxes;
+        Assert.Equal("Import Data", m_strClosedBox);
+        Assert.True(objImport.Enabled);
+        objForm.Close();
+
+        // A logging function that the host fails to save fails the import.
+        strFolder = ImportFolder(new object[][] { new object[] { "0001", "D102", "Flow", "900", "l/s" } });
+        RecordingHost objHost = new RecordingHost();
+        objHost.Fail = true;
+        objForm = OpenForm(strFolder, objHost);
+        SelectAll(objForm);
         Assert.Throws<ImportDBException>(() => Import(objForm, strFolder, new DateTime(2026, 1, 1), new DateTime(2026, 1, 2)));
         objForm.Close();
 

@@ -666,13 +666,19 @@ namespace DalleRex.DBaseImport
                                     // one begun. A record at 00:00 with 4 readings at 15 min
                                     // leaves the running time at 01:00, so a next record starting
                                     // at 01:00 joins the same block. Requiring readings in the
-                                    // block keeps empty blocks out of the list.
+                                    // block keeps empty blocks out of the list; an empty block
+                                    // starts again at the record.
                                     if (objStartTime != objDataFile.Start && objChannelData.DataReadings.Count > 0)
                                     {
                                         //The file now has more than one start time so lets assume we have a discontinuity
                                         arrChannelData.Add(objChannelData);
                                         objChannelData = new ChannelData();
                                         this.SetupChannelData(ref objChannelData, objParamFile, objDataFile);
+                                        objStartTime = objDataFile.Start;
+                                        objChannelData.StartTime = objStartTime;
+                                    }
+                                    else if (objStartTime != objDataFile.Start)
+                                    {
                                         objStartTime = objDataFile.Start;
                                         objChannelData.StartTime = objStartTime;
                                     }
@@ -767,22 +773,28 @@ namespace DalleRex.DBaseImport
             m_objStatusBarProgressBar.Maximum = arrLoggingFunction.Count;
 
             //Now that we have fully decoded the data lets save the logging functions
+            Exception objSaveException = null;
             foreach (LoggingFunction objLoggingFunction in arrLoggingFunction)
             {
                 try
                 {
-                    // An exception from one save is swallowed, so the remaining logging functions
-                    // are still saved.
+                    // An exception from one save is kept, so the remaining logging functions
+                    // are still saved before it fails the site.
                     PlugCmd objCmd = new PlugCmd(m_objSourcePlugIn, "DataBase", "saveloggeddata", objLoggingFunction);
                     m_objSourcePlugIn.Host.Execute(objCmd);
                 }
-                catch
+                catch (Exception e)
                 {
+                    objSaveException = e;
                 }
                 if (!UpdateProgress())
                 {
                     return false;
                 }
+            }
+            if (objSaveException != null)
+            {
+                throw objSaveException;
             }
             return true;
         }
@@ -1028,7 +1040,18 @@ namespace DalleRex.DBaseImport
             // Disabled while importing, because UpdateProgress pumps messages and a second click
             // could otherwise start a nested import.
             btnImport.Enabled = false;
-            ImportData(objSiteImport);
+            try
+            {
+                ImportData(objSiteImport);
+            }
+            catch (ImportDBException objException)
+            {
+                // ImportData shows a LoggedDataException itself, but not the errors it wraps.
+                MessageBox.Show(objException.Message, resourceManager.GetString("srImportData"));
+            }
+            catch (LoggedDataException)
+            {
+            }
             btnImport.Enabled = true;
         }
 
