@@ -117,12 +117,15 @@ namespace DalleRex.DBaseImport
             get
             {
                 m_objStatusBarPanel = new PWStatusBarPanel();
-                StatusBar objStatusBar = new StatusBar();
                 // The panel width comes from a long sample string plus 4 pixels. Each read of this
                 // property builds a new panel and progress bar, replacing the earlier ones.
-                m_objStatusBarPanel.Width = (int)objStatusBar.CreateGraphics().MeasureString(
-                    "A very long string to make the progress bar as wide as possible",
-                    objStatusBar.Font).Width + 4;
+                using (StatusBar objStatusBar = new StatusBar())
+                using (Graphics objGraphics = objStatusBar.CreateGraphics())
+                {
+                    m_objStatusBarPanel.Width = (int)objGraphics.MeasureString(
+                        "A very long string to make the progress bar as wide as possible",
+                        objStatusBar.Font).Width + 4;
+                }
                 m_objStatusBarProgressBar =
                     new PWStatusBarProgressBar(m_objStatusBarPanel, ref m_objPWStatusBarProgressBarProperties);
 
