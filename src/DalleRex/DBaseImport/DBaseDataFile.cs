@@ -84,11 +84,11 @@ namespace DalleRex.DBaseImport
 
             // The file name is placed straight into the SQL text, so it must be a plain table file
             // name.
-            String objSQLCommand = "SELECT * FROM " + m_strFileName;
+            String strSQLCommand = "SELECT * FROM " + m_strFileName;
 
             try
             {
-                m_objCommand = new OleDbCommand(objSQLCommand, m_objConnection);
+                m_objCommand = new OleDbCommand(strSQLCommand, m_objConnection);
                 m_objReader = m_objCommand.ExecuteReader();
             }
             catch (Exception)
@@ -355,18 +355,18 @@ namespace DalleRex.DBaseImport
                     new DBaseFileInfo(m_objReader, m_strFileName);
             m_strChannelNumber = objInfo.GetValue("CH_NUMBER");
             
-            string strTime;
-            strTime = objInfo.GetValue("TIME"); 
+            string strValue;
+            strValue = objInfo.GetValue("TIME"); 
             // TIME must hold a whole number; a value like "1.5" throws.
-            Int64 intJtime = Convert.ToInt64(strTime);
+            Int64 lngJulianTime = Convert.ToInt64(strValue);
 
-            m_dtStart = objConv.JulianToDateTime(intJtime);
+            m_dtStart = objConv.JulianToDateTime(lngJulianTime);
 
-            strTime = objInfo.GetValue("MEAS_INT");
-            m_intMeasInterval = Convert.ToInt32(strTime);
+            strValue = objInfo.GetValue("MEAS_INT");
+            m_intMeasInterval = Convert.ToInt32(strValue);
 
-            strTime = objInfo.GetValue("NO_ITEMS");
-            m_intNumReadings = Convert.ToInt32(strTime);
+            strValue = objInfo.GetValue("NO_ITEMS");
+            m_intNumReadings = Convert.ToInt32(strValue);
 
             // A new list per row, so a list taken from Readings earlier is not changed by the next
             // read.
@@ -377,8 +377,8 @@ namespace DalleRex.DBaseImport
             {
                 string strFieldName;
                 strFieldName = "V" + ii.ToString();
-                strTime = objInfo.GetValue(strFieldName);
-                double dblValue = Convert.ToDouble(strTime);
+                strValue = objInfo.GetValue(strFieldName);
+                double dblValue = Convert.ToDouble(strValue);
                 // -100000 is the logger's mark for a missing reading; it becomes the common
                 // no-value.
                 if (dblValue == -100000)

@@ -42,7 +42,7 @@ namespace DalleRex.DBaseImport
         private TableLayoutPanel tableDates;
         private TableLayoutPanel tableFolder;
         private System.ComponentModel.Container components;
-        private ArrayList m_enuPermittedTypes = new ArrayList();
+        private ArrayList m_arlPermittedTypes = new ArrayList();
 
         private static ResourceManager resourceManager
                 = new ResourceManager("DBaseImport.Language", Assembly.GetExecutingAssembly());
@@ -78,7 +78,7 @@ namespace DalleRex.DBaseImport
 
             // Only instant readings pass PermittedType, both when scanning site extents and when
             // importing.
-            m_enuPermittedTypes.Add(ReadingsTypeEnum.ReadingsInstant);
+            m_arlPermittedTypes.Add(ReadingsTypeEnum.ReadingsInstant);
 
             // The scan shows its progress, so it waits until the host has read StatusBarPanels
             // and shows the form.
@@ -397,7 +397,7 @@ namespace DalleRex.DBaseImport
                     m_objStatusBarProgressBar.Clear();
 
                     // Populate the sitelist listbox
-                    object[] objSites1 = new object[m_arlSiteList.Count];
+                    object[] objSiteNames = new object[m_arlSiteList.Count];
                     lstSites.Items.Clear();
                     // List box items are added in the same order as m_arlSiteList, so a list box
                     // index is also an index into the site list. UpdateSitesSelected relies on
@@ -405,9 +405,9 @@ namespace DalleRex.DBaseImport
                     for (int i = 0; i < m_arlSiteList.Count; i++)
                     {
                         DBaseSiteEntry objSite = (DBaseSiteEntry)m_arlSiteList[i];
-                        objSites1[i] = objSite.SiteName;
+                        objSiteNames[i] = objSite.SiteName;
                     }
-                    lstSites.Items.AddRange(objSites1);
+                    lstSites.Items.AddRange(objSiteNames);
                 }
             }
 
@@ -619,7 +619,7 @@ namespace DalleRex.DBaseImport
             ArrayList arrChannelData = new ArrayList();
             ArrayList arrLoggingFunction = new ArrayList();
 
-            String OLD_strFile = "";
+            String strLastFile = "";
             string strFile = "";
 
             DBaseParamFile objParamFile = new DBaseParamFile(a_strPath);
@@ -644,7 +644,7 @@ namespace DalleRex.DBaseImport
                         if (objDataFile.Open(strFile))
                         {
                             //Only tell user when changes files (sites)
-                            if (strFile != OLD_strFile)
+                            if (strFile != strLastFile)
                             {
                                 m_objStatusBarProgressBar.Text =
                                     resourceManager.GetString("srReading") + a_objSiteEntry.SiteName + "...";
@@ -652,7 +652,7 @@ namespace DalleRex.DBaseImport
                                 m_objStatusBarProgressBar.Maximum = a_objSiteEntry.RecordCount;
 
                                 Application.DoEvents();
-                                OLD_strFile = strFile;
+                                strLastFile = strFile;
                             }
 
                             if (objDataFile.Find(objParamFile.ChannelNumber, objParamFile.MeasInterval) &&
@@ -830,10 +830,10 @@ namespace DalleRex.DBaseImport
             bool bolPermitted = false;
 
             ReadingsTypeEnum enuType = objType;
-            // The answer is true only when the decoded reading type is in m_enuPermittedTypes.
-            for (int i = 0; i < m_enuPermittedTypes.Count; i++)
+            // The answer is true only when the decoded reading type is in m_arlPermittedTypes.
+            for (int i = 0; i < m_arlPermittedTypes.Count; i++)
             {
-                if (enuType == (ReadingsTypeEnum)(m_enuPermittedTypes[i])) { bolPermitted = true; break; }
+                if (enuType == (ReadingsTypeEnum)(m_arlPermittedTypes[i])) { bolPermitted = true; break; }
             }
             return bolPermitted;
         }
@@ -841,7 +841,7 @@ namespace DalleRex.DBaseImport
         /// <summary>
         /// Decodes the channel name and provides appropriate defaults for units and types
         /// </summary>
-        /// <param name="a_strChanName">ChanelName from the file</param>
+        /// <param name="a_strChanName">Channel name from the file</param>
         /// <param name="a_enuMeasType">MeasType after decoding</param>
         /// <param name="a_intChanNum">ChannelNumber from file</param>
         /// <param name="a_enuType">Type of reading</param>
