@@ -487,8 +487,7 @@ namespace DalleRex.DBaseImport
                         }
 
                         // Trailing padding of fixed-width text is cut off.
-                        strReturn = (m_objReader.GetString(ii)).TrimEnd(null);
-                        return (strReturn);
+                        return m_objReader.GetString(ii).TrimEnd(null);
                     }
                     else
                     {
@@ -504,59 +503,46 @@ namespace DalleRex.DBaseImport
                                     {
                                         return "0.0";
                                     }
-                                    double dbl = m_objReader.GetDouble(ii);
-                                    strReturn = dbl.ToString();
-                                    return (strReturn);
+                                    return m_objReader.GetDouble(ii).ToString();
 
                                 case "System.Single":
                                     if (m_objReader.IsDBNull(ii))
                                     {
                                         return "0.0";
                                     }
-                                    float flt = m_objReader.GetFloat(ii);
-                                    strReturn = flt.ToString();
-                                    return (strReturn);
+                                    return m_objReader.GetFloat(ii).ToString();
 
                                 case "System.Int16":
                                     if (m_objReader.IsDBNull(ii))
                                     {
                                         return "0";
                                     }
-                                    short shrt = m_objReader.GetInt16(ii);
-                                    strReturn = shrt.ToString();
-                                    return (strReturn);
+                                    return m_objReader.GetInt16(ii).ToString();
 
                                 case "System.Int32":
                                     if (m_objReader.IsDBNull(ii))
                                     {
                                         return "0";
                                     }
-                                    int intt = m_objReader.GetInt32(ii);
-                                    strReturn = intt.ToString();
-                                    return (strReturn);
+                                    return m_objReader.GetInt32(ii).ToString();
 
                                 case "System.Int64":
                                     if (m_objReader.IsDBNull(ii))
                                     {
                                         return "0";
                                     }
-                                    long lng = m_objReader.GetInt64(ii);
-                                    strReturn = lng.ToString();
-                                    return (strReturn);
+                                    return m_objReader.GetInt64(ii).ToString();
                                 case "System.Decimal":
                                     if (m_objReader.IsDBNull(ii))
                                     {
                                         return "0";
                                     }
-                                    decimal dec = m_objReader.GetDecimal(ii);
-                                    strReturn = dec.ToString();
-                                    return (strReturn);
+                                    return m_objReader.GetDecimal(ii).ToString();
                             }
                         }
                         catch 
                         {
-                            strReturn = "0";
-                            return(strReturn);
+                            return "0";
                         }
                     }
                 }

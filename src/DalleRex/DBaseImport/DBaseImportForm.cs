@@ -550,8 +550,6 @@ namespace DalleRex.DBaseImport
         /// <param name="a_objSiteImport">The import details.</param>
         public int ImportData(DBaseSiteImport a_objSiteImport)
         {
-            JulianConversion objJulianConversion = new JulianConversion();
-
             string strRecord = "";
             ArrayList arrParamFiles = a_objSiteImport.SiteList;
             int intFilesImported = 0;
@@ -640,7 +638,6 @@ namespace DalleRex.DBaseImport
                     // before returning.
                     if (objDataFileInfo.Exists)
                     {
-                        long lngActualDataFileSize = objDataFileInfo.Length;
                         if (objDataFile.Open(strFile))
                         {
                             //Only tell user when changes files (sites)
